@@ -1,0 +1,42 @@
+// Stand-in for the A* Pathfinding Project: no graph and no obstacles, the agent goes straight to its destination
+// (../shared/STANDINS.md).
+using UnityEngine;
+
+namespace Pathfinding
+{
+    public class AIPath : MonoBehaviour
+    {
+        public float maxSpeed = 1f;
+        public bool canMove = true;
+        public Vector3 destination = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
+
+        /// <summary>This frame's movement, per second.</summary>
+        public Vector3 velocity { get; private set; }
+
+        void Update()
+        {
+            velocity = Vector3.zero;
+            if (!canMove || float.IsInfinity(destination.x)) return;
+            Vector3 toGo = destination - transform.position;
+            float step = Mathf.Clamp(toGo.magnitude, 0f, maxSpeed * Time.deltaTime);
+            velocity = toGo.normalized * (step / Time.deltaTime);
+            transform.position += toGo.normalized * step;
+        }
+    }
+
+    public class AIDestinationSetter : MonoBehaviour
+    {
+        public Transform target;
+        AIPath ai;
+
+        void Awake()
+        {
+            ai = GetComponent<AIPath>();
+        }
+
+        void Update()
+        {
+            if (target != null && ai != null) ai.destination = target.position;
+        }
+    }
+}
