@@ -26,6 +26,7 @@ public class Asset : MonoBehaviour
         // card's own collider.
         col.enabled = false;
         Collider2D coll = Physics2D.OverlapPoint(transform.position);
+        col.enabled = true;
         if(coll != null && coll.TryGetComponent<Area>(out Area cs))
         {
             cs.OnCardDrop(this);
