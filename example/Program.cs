@@ -1,0 +1,103 @@
+// The start: it does the engine's part that no stand-in does, laying the game's scenes as the engine would load
+// them, and running the frames.
+using System;
+using System.Linq;
+using Mirror;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+    public static void Main()
+    {
+        SceneManager.sceneLoaded += Scenes.Lay;
+        SceneManager.LoadScene(Scenes.Lobby);
+        NetworkRoom room = NetworkRoom.singleton;
+        room.StartHost();
+        Engine.Frame();
+        Print("host started in the lobby");
+
+        ((NetworkRoomPlayerPerso)room.roomSlots[0]).OnClickReady();
+        Engine.Run(0.5f);
+        Print("the host clicked Ready");
+    }
+
+    static void Print(string what)
+    {
+        Console.WriteLine($"==> {what}: scene {SceneManager.GetActiveScene().name}");
+        foreach (NetworkRoomPlayer p in NetworkRoom.singleton.roomSlots)
+            Console.WriteLine($"==>   room player {p.index}: {(p.readyToBegin ? "ready" : "not ready")}");
+        foreach (NetworkConnectionToClient conn in NetworkServer.connections.Values)
+            Console.WriteLine($"==>   connection {conn.connectionId}: player {conn.identity?.name}");
+    }
+}
+
+/// <summary>The scenes, laid as the engine would load them from their files.</summary>
+public static class Scenes
+{
+    public const string Lobby = "Scene_multi";
+    public const string Gameplay = "Donjon";
+
+    public static void Lay(Scene scene, LoadSceneMode mode)
+    {
+        if (scene.name == Lobby) LayLobby();
+        else if (scene.name == Gameplay) LayGameplay();
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        return go;
+    }
+
+    static void LayLobby()
+    {
+        var manager = new GameObject("NetworkRoom");
+        manager.SetActive(false);
+        GameObject list = Child(manager, "ListJoueur");
+        GameObject panel = Child(list, "Panel");
+        GameObject entry = Child(list, "Entree");
+        entry.AddComponent<Image>();
+        Child(entry, "Nom").AddComponent<TextMeshProUGUI>();
+        Child(entry, "Statut").AddComponent<Image>();
+        ListJoueur listJoueur = list.AddComponent<ListJoueur>().Set("quetePanel", panel).Set("queteEntryPrefab", entry)
+            .Set("Ready", new Sprite { name = "Ready" }).Set("NotReady", new Sprite { name = "NotReady" });
+        GameObject stop = Child(manager, "StopLeHost");
+        stop.SetActive(false);
+
+        NetworkRoom room = manager.AddComponent<NetworkRoom>().Set("listJoueur", listJoueur).Set("StopLeHost", stop);
+        room.minPlayers = 1;
+        room.RoomScene = Lobby;
+        room.GameplayScene = Gameplay;
+        room.roomPlayerPrefab = RoomPlayerPrefab();
+        room.playerPrefab = PlayerPrefab();
+        manager.SetActive(true);
+    }
+
+    static NetworkRoomPlayerPerso RoomPlayerPrefab()
+    {
+        GameObject prefab = Engine.Prefab("RoomPlayer");
+        prefab.AddComponent<NetworkIdentity>();
+        GameObject canvas = Child(prefab, "Canvas");
+        NetworkRoomPlayerPerso player = prefab.AddComponent<NetworkRoomPlayerPerso>()
+            .Set("boutonpret", Child(canvas, "BoutonPret")).Set("boutonpaspret", Child(canvas, "BoutonPasPret"));
+        player.canv = canvas.AddComponent<Canvas>();
+        return player;
+    }
+
+    static GameObject PlayerPrefab()
+    {
+        GameObject prefab = Engine.Prefab("Player");
+        prefab.tag = "Player";
+        prefab.AddComponent<NetworkIdentity>();
+        return prefab;
+    }
+
+    static void LayGameplay()
+    {
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().transform.position = new Vector3(0, 0, -10);
+    }
+}
