@@ -22,6 +22,14 @@ public static class Program
         ((NetworkRoomPlayerPerso)room.roomSlots[0]).OnClickReady();
         Engine.Run(0.5f);
         Print("the host clicked Ready");
+
+        GameObject player = NetworkServer.connections[0].identity.gameObject;
+        Input.SetAxis("Horizontal", 1);
+        Engine.Run(1f);
+        Input.SetAxis("Horizontal", 0);
+        Engine.Frame();
+        Console.WriteLine($"==> the player walked right for 1 s: position {player.transform.position}, "
+            + $"health {player.GetComponent<HealthSystem1>().healthAmount}, level {player.GetComponent<ExperienceSystem>().currentLevel}");
     }
 
     static void Print(string what)
@@ -39,6 +47,8 @@ public static class Scenes
 {
     public const string Lobby = "Scene_multi";
     public const string Gameplay = "Donjon";
+    public const string GameOver = "MenuMort";
+    public const int EnemyLayer = 8;
 
     public static void Lay(Scene scene, LoadSceneMode mode)
     {
@@ -93,6 +103,31 @@ public static class Scenes
         GameObject prefab = Engine.Prefab("Player");
         prefab.tag = "Player";
         prefab.AddComponent<NetworkIdentity>();
+        prefab.AddComponent<CircleCollider2D>();
+        GameObject attackPoint = Child(prefab, "AttackPoint");
+        attackPoint.transform.localPosition = new Vector3(0.5f, 0, 0);
+        GameObject sprite = Child(prefab, "Sprite");
+        sprite.AddComponent<Animator>();
+        GameObject canv = Child(prefab, "Canvas");
+        canv.SetActive(false);
+        GameObject healthParent = Child(canv, "Vie");
+        healthParent.SetActive(false);
+        GameObject healthBar = Child(healthParent, "BarreDeVie");
+        Child(healthBar, "Texte").AddComponent<TextMeshProUGUI>();
+        GameObject xpParent = Child(canv, "Experience");
+        xpParent.SetActive(false);
+
+        PlayerController controller = prefab.AddComponent<PlayerController>().Set("attackPoint", attackPoint.transform)
+            .Set("spriteChild", sprite.transform).Set("canv", canv).Set("enemyLayers", (LayerMask)(1 << EnemyLayer));
+        HealthSystem1 health = prefab.AddComponent<HealthSystem1>().Set("playerSprite", sprite.AddComponent<SpriteRenderer>())
+            .Set("healthBar", healthBar.AddComponent<Image>());
+        prefab.AddComponent<ExperienceSystem>().Set("experienceBar", Child(xpParent, "BarreXp").AddComponent<Image>())
+            .Set("niveau", Child(xpParent, "Niveau").AddComponent<TextMeshProUGUI>())
+            .Set("progressionxp", Child(xpParent, "Progression").AddComponent<TextMeshProUGUI>())
+            .Set("player", controller).Set("health", health);
+        prefab.AddComponent<PlayerQuest>();
+        prefab.AddComponent<PlayerInventory>();
+        prefab.AddComponent<PlayerItemCollector>();
         return prefab;
     }
 

@@ -16,7 +16,7 @@ public class EngineJobsTests
 
         Engine.Run(0.9f);
         Assert.True(go != null);
-        Engine.Run(0.1f);
+        Engine.Run(0.2f);
         Assert.True(go == null);
     }
 

@@ -7,21 +7,42 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class LobbyJobsTests
+/// <summary>The game as the example lays it.</summary>
+static class Play
 {
-    readonly NetworkRoom room;
-
-    /// <summary>The lobby as the example lays it.</summary>
-    public LobbyJobsTests()
+    public static NetworkRoom Lobby()
     {
         Engine.Reset();
         SceneManager.sceneLoaded += Scenes.Lay;
         SceneManager.LoadScene(Scenes.Lobby);
-        room = NetworkRoom.singleton;
+        return NetworkRoom.singleton;
     }
 
-    internal static T Field<T>(object owner, string name)
-        => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+    /// <summary>The host, and another player when remote, ready in the gameplay scene: the host's player.</summary>
+    public static GameObject Start(bool remote = false)
+    {
+        NetworkRoom room = Lobby();
+        room.StartHost();
+        if (remote) NetworkServer.ConnectRemote();
+        Engine.Frame();
+        room.roomSlots.ForEach(p => p.CmdChangeReadyState(true));
+        Engine.Frame();
+        return NetworkServer.connections[0].identity.gameObject;
+    }
+
+    public static T Field<T>(object owner, string name)
+    {
+        for (System.Type t = owner.GetType(); ; t = t.BaseType)
+            if (t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) is FieldInfo f)
+                return (T)f.GetValue(owner);
+    }
+}
+
+public class LobbyJobsTests
+{
+    readonly NetworkRoom room = Play.Lobby();
+
+    static T Field<T>(object owner, string name) => Play.Field<T>(owner, name);
 
     NetworkRoomPlayerPerso Slot(int i) => (NetworkRoomPlayerPerso)room.roomSlots[i];
     GameObject Panel => Object.FindObjectOfType<ListJoueur>().quetePanel;

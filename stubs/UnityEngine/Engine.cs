@@ -13,8 +13,8 @@ namespace UnityEngine
     {
         public const float Step = 0.02f;
 
+        /// <summary>Frames run since the reset; frame n runs at time n × 0.02 s.</summary>
         internal static int frameCount;
-        internal static int serial;
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<(Object obj, float due)> pendingDestroy = new List<(Object, float)>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
@@ -23,7 +23,7 @@ namespace UnityEngine
         /// <summary>Runs one frame of 0.02 s.</summary>
         public static void Frame()
         {
-            serial++;
+            frameCount++;
             foreach (MonoBehaviour b in LiveBehaviours().Where(b => !b.started))
             {
                 b.started = true;
@@ -38,13 +38,11 @@ namespace UnityEngine
                 else if (c.owner.go.activeInHierarchy && c.Due()) c.MoveNext();
             Each("LateUpdate");
             Mirror.NetworkServer.CheckSyncVars();
-            float end = (frameCount + 1) * Step + 1e-4f;
-            foreach (var entry in pendingDestroy.Where(e => e.due <= end).ToList())
+            foreach (var entry in pendingDestroy.Where(e => e.due <= Time.time + 1e-4f).ToList())
             {
                 pendingDestroy.Remove(entry);
                 DestroyNow(entry.obj);
             }
-            frameCount++;
         }
 
         /// <summary>Runs frames until that much game time has passed.</summary>
@@ -59,7 +57,7 @@ namespace UnityEngine
             roots.Clear();
             pendingDestroy.Clear();
             coroutines.Clear();
-            frameCount = serial = 0;
+            frameCount = 0;
             SceneManager.Reset();
             Input.Reset();
             Random.Reset();
@@ -250,9 +248,9 @@ namespace UnityEngine
         internal IEnumerator routine;
         internal bool done;
         float resumeAt;
-        int resumeSerial;
+        int resumeFrame;
 
-        internal bool Due() => Engine.serial >= resumeSerial && Time.time >= resumeAt - 1e-4f;
+        internal bool Due() => Engine.frameCount >= resumeFrame && Time.time >= resumeAt - 1e-4f;
 
         internal void MoveNext()
         {
@@ -266,7 +264,7 @@ namespace UnityEngine
                 Debug.LogError(e);
             }
             if (done) return;
-            resumeSerial = Engine.serial + 1;
+            resumeFrame = Engine.frameCount + 1;
             resumeAt = routine.Current is WaitForSeconds w ? Time.time + w.seconds : 0f;
         }
     }

@@ -17,12 +17,12 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }
 
         /// <summary>Holds a key down from the next frame on; GetKeyDown is true in that frame only.</summary>
-        public static void Press(KeyCode key) => held[key] = Engine.serial + 1;
+        public static void Press(KeyCode key) => held[key] = Engine.frameCount + 1;
         public static void Release(KeyCode key) => held.Remove(key);
         public static void SetAxis(string axis, float value) => axes[axis] = value;
 
         public static bool GetKey(KeyCode key) => held.ContainsKey(key);
-        public static bool GetKeyDown(KeyCode key) => held.TryGetValue(key, out int frame) && frame == Engine.serial;
+        public static bool GetKeyDown(KeyCode key) => held.TryGetValue(key, out int frame) && frame == Engine.frameCount;
         public static bool GetMouseButton(int button) => button == 0 && GetKey(KeyCode.Mouse0);
         public static float GetAxisRaw(string axis) => axes.TryGetValue(axis, out float v) ? v : 0f;
 
