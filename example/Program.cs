@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using Mirror;
+using Pathfinding;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -30,6 +31,17 @@ public static class Program
         Engine.Frame();
         Console.WriteLine($"==> the player walked right for 1 s: position {player.transform.position}, "
             + $"health {player.GetComponent<HealthSystem1>().healthAmount}, level {player.GetComponent<ExperienceSystem>().currentLevel}");
+
+        MeleeEnemy enemy = UnityEngine.Object.FindObjectOfType<MeleeEnemy>();
+        Input.Press(KeyCode.Mouse0);
+        for (int frame = 0; enemy != null && frame < 1000; frame++)
+        {
+            Input.SetAxis("Horizontal", enemy.transform.position.x - player.transform.position.x > 1 ? 1 : 0);
+            Engine.Frame();
+        }
+        Input.Release(KeyCode.Mouse0);
+        Console.WriteLine($"==> the player attacked the enemy: it {(enemy == null ? "died" : "still stands")}, the player has "
+            + $"experience {player.GetComponent<ExperienceSystem>().xpAmount}, health {player.GetComponent<HealthSystem1>().healthAmount}");
     }
 
     static void Print(string what)
@@ -134,5 +146,17 @@ public static class Scenes
     static void LayGameplay()
     {
         new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().transform.position = new Vector3(0, 0, -10);
+
+        var enemy = new GameObject("Gobelin") { layer = EnemyLayer };
+        enemy.SetActive(false);
+        enemy.transform.position = new Vector3(20, 0, 0);
+        enemy.AddComponent<NetworkIdentity>();
+        enemy.AddComponent<CircleCollider2D>();
+        enemy.AddComponent<AIDestinationSetter>();
+        enemy.AddComponent<EnemyAnimatorController>();
+        MeleeEnemy melee = enemy.AddComponent<MeleeEnemy>();
+        GameObject bar = Child(enemy, "HealthBar");
+        bar.AddComponent<HealthBar>().Set("health", Child(bar, "Remplissage").AddComponent<Image>()).Set("meleeEnemy", melee);
+        enemy.SetActive(true);
     }
 }

@@ -61,7 +61,7 @@ namespace Mirror
         {
             if (id == 0) return;
             NetworkServer.spawned.Remove(id);
-            if (owner?.identity == this) owner.identity = null;
+            if (owner != null && ReferenceEquals(owner.identity, this)) owner.identity = null;
             id = 0;
         }
     }

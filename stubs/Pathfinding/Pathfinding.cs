@@ -1,5 +1,6 @@
 // Stand-in for the A* Pathfinding Project: no graph and no obstacles, the agent goes straight to its destination
-// (../shared/STANDINS.md).
+// (../shared/STANDINS.md). On an object with a simulated Rigidbody2D it moves through the body's velocity, as an
+// agent driving a body does, so an impulse on the body lasts while the agent is stopped.
 using UnityEngine;
 
 namespace Pathfinding
@@ -20,7 +21,8 @@ namespace Pathfinding
             Vector3 toGo = destination - transform.position;
             float step = Mathf.Clamp(toGo.magnitude, 0f, maxSpeed * Time.deltaTime);
             velocity = toGo.normalized * (step / Time.deltaTime);
-            transform.position += toGo.normalized * step;
+            if (TryGetComponent(out Rigidbody2D body) && body.simulated) body.velocity = velocity;
+            else transform.position += toGo.normalized * step;
         }
     }
 
