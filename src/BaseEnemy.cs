@@ -113,6 +113,7 @@ public class BaseEnemy : NetworkBehaviour
         // The damage is scaled by dommagereduit: 20 damage at 0.5 removes 10 health. Health can
         // drop below zero.
         currentHealth -= (damage * dommagereduit);
+        if (isBoss) RpcUpdateBossUI(currentHealth, maxHealth);
 
         RpcPlayHitAnimation();
 
