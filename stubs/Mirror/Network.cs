@@ -31,10 +31,9 @@ namespace Mirror
     public static class Channels
     {
         public const int Reliable = 0;
-        public const int Unreliable = 1;
     }
 
-    public enum SceneOperation : byte { Normal, LoadAdditive, UnloadAdditive }
+    public enum SceneOperation : byte { Normal }
 
     public struct SceneMessage
     {

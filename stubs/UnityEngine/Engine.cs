@@ -25,10 +25,11 @@ namespace UnityEngine
         {
             frameCount++;
             foreach (MonoBehaviour b in LiveBehaviours().Where(b => !b.started))
-            {
-                b.started = true;
-                Send(b, "Start");
-            }
+                if (!b.destroyed && b.isActiveAndEnabled)
+                {
+                    b.started = true;
+                    Send(b, "Start");
+                }
             Each("FixedUpdate");
             Physics2D.Step();
             Input.SendMouseMessages();
@@ -234,15 +235,13 @@ namespace UnityEngine
         public static float fixedDeltaTime => Engine.Step;
     }
 
-    public class YieldInstruction { }
-
-    public class WaitForSeconds : YieldInstruction
+    public class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None, B, E, H, I, N, V, Mouse0 }
+    public enum KeyCode { B, E, H, I, N, V, Mouse0 }
 
     public static class Input
     {
