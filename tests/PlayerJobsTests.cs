@@ -19,18 +19,11 @@ public class PlayerJobsTests
         Input.Release(key);
     }
 
-    static BaseEnemy Enemy(float x, int layer = Scenes.EnemyLayer)
+    static BaseEnemy Enemy(float x, int layer = Scenes.EnemyLayer) => EnemyJobsTests.Spawn<BaseEnemy>(x, go =>
     {
-        var go = new GameObject("Enemy") { layer = layer };
-        go.transform.position = new Vector3(x, 0, 0);
-        go.AddComponent<NetworkIdentity>();
-        go.AddComponent<CircleCollider2D>();
-        go.AddComponent<AIPath>().canMove = false;
-        go.AddComponent<AIDestinationSetter>();
-        BaseEnemy enemy = go.AddComponent<BaseEnemy>();
-        NetworkServer.Spawn(go);
-        return enemy;
-    }
+        go.layer = layer;
+        go.GetComponent<AIPath>().canMove = false;
+    });
 
     [Fact]
     public void LocalPlayerMovesWithTheAxesAndFacesItsLastDirection()
