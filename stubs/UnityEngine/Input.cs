@@ -43,7 +43,7 @@ namespace UnityEngine
             {
                 Vector2 point = Camera.main.ScreenToWorldPoint(mousePosition);
                 dragged.Clear();
-                foreach (Collider2D c in Physics2D.Colliders().Where(c => Vector2.Distance(point, c.Center) <= c.Radius))
+                foreach (Collider2D c in Physics2D.Colliders().Where(c => c.Holds(point)))
                     dragged.AddRange(c.gameObject.components.OfType<MonoBehaviour>());
                 Send("OnMouseDown");
             }

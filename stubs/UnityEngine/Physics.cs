@@ -38,6 +38,7 @@ namespace UnityEngine
             }
         }
 
+        internal bool Holds(Vector2 point) => Vector2.Distance(point, Center) <= Radius;
         internal bool Overlaps(Collider2D other) => Vector2.Distance(Center, other.Center) < Radius + other.Radius;
 
         public int OverlapCollider(ContactFilter2D filter, List<Collider2D> results)
@@ -65,7 +66,7 @@ namespace UnityEngine
             => Object.FindObjectsOfType<Collider2D>().Where(c => c.Active).ToList();
 
         public static Collider2D OverlapPoint(Vector2 point)
-            => Colliders().FirstOrDefault(c => Vector2.Distance(point, c.Center) <= c.Radius);
+            => Colliders().FirstOrDefault(c => c.Holds(point));
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = -1)
             => Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0
