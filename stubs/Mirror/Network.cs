@@ -170,14 +170,15 @@ namespace Mirror
             identity.Spawned(nextNetId++);
             if (ownerConnection != null) identity.owner = ownerConnection;
             spawned[identity.netId] = identity;
-            foreach (NetworkBehaviour b in Behaviours(identity)) CheckSyncVars(b, false);
-            foreach (NetworkBehaviour b in Behaviours(identity)) b.OnStartServer();
+            var behaviours = Behaviours(identity);
+            foreach (NetworkBehaviour b in behaviours) CheckSyncVars(b, false);
+            foreach (NetworkBehaviour b in behaviours) b.OnStartServer();
             if (NetworkClient.active)
-                foreach (NetworkBehaviour b in Behaviours(identity)) b.OnStartClient();
+                foreach (NetworkBehaviour b in behaviours) b.OnStartClient();
             if (identity.isLocalPlayer)
             {
-                foreach (NetworkBehaviour b in Behaviours(identity)) b.OnStartAuthority();
-                foreach (NetworkBehaviour b in Behaviours(identity)) b.OnStartLocalPlayer();
+                foreach (NetworkBehaviour b in behaviours) b.OnStartAuthority();
+                foreach (NetworkBehaviour b in behaviours) b.OnStartLocalPlayer();
             }
         }
 
@@ -207,9 +208,10 @@ namespace Mirror
             NetworkIdentity identity = obj.GetComponent<NetworkIdentity>();
             if (identity != null && identity.netId != 0)
             {
+                var behaviours = Behaviours(identity);
                 if (NetworkClient.active)
-                    foreach (NetworkBehaviour b in Behaviours(identity)) b.OnStopClient();
-                foreach (NetworkBehaviour b in Behaviours(identity)) b.OnStopServer();
+                    foreach (NetworkBehaviour b in behaviours) b.OnStopClient();
+                foreach (NetworkBehaviour b in behaviours) b.OnStopServer();
                 identity.Unspawned();
             }
             UnityEngine.Object.Destroy(obj);
