@@ -22,12 +22,18 @@ static class Play
     public static GameObject Start(bool remote = false)
     {
         NetworkRoom room = Lobby();
-        room.StartHost();
-        if (remote) NetworkServer.ConnectRemote();
-        Engine.Frame();
+        Host(room, remote);
         room.roomSlots.ForEach(p => p.CmdChangeReadyState(true));
         Engine.Frame();
         return NetworkServer.connections[0].identity.gameObject;
+    }
+
+    /// <summary>The host started in the lobby, with another player when remote, their room players in the slots.</summary>
+    public static void Host(NetworkRoom room, bool remote)
+    {
+        room.StartHost();
+        if (remote) NetworkServer.ConnectRemote();
+        Engine.Frame();
     }
 
     public static T Field<T>(object owner, string name)
@@ -48,18 +54,12 @@ public class LobbyJobsTests
     GameObject Panel => Object.FindObjectOfType<ListJoueur>().quetePanel;
     GameObject[] Rows => Panel.transform.Cast<Transform>().Select(t => t.gameObject).ToArray();
 
-    void StartWithTwoPlayers()
-    {
-        room.StartHost();
-        NetworkServer.ConnectRemote();
-        Engine.Frame();
-    }
+    void StartWithTwoPlayers() => Play.Host(room, remote: true);
 
     [Fact]
     public void LobbyListShowsEachPlayerAndOnlyTheLocalButtons()
     {
-        room.StartHost();
-        Engine.Frame();
+        Play.Host(room, remote: false);
 
         NetworkRoomPlayerPerso host = Slot(0);
         Assert.Equal(0, host.index);
