@@ -144,6 +144,9 @@ public class LobbyJobsTests
         Assert.False(room.isNetworkActive);
         Assert.False(NetworkServer.active);
         Assert.Empty(NetworkServer.spawned);
+        Assert.Empty(Rows);
+        room.StartPerso();
+        Assert.False(NetworkServer.active);
     }
 
     [Fact]

@@ -1,6 +1,6 @@
 // Stand-in for Mirror's networking core in host mode, in one process with no transport: NetworkIdentity,
 // NetworkBehaviour, NetworkServer, NetworkClient, connections, messages, SyncVar hooks. NetworkServer.ConnectRemote
-// is the host's part (../shared/STANDINS.md).
+// is the host's part.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stand-in for Mirror's NetworkManager, NetworkRoomManager and NetworkRoomPlayer in host mode: the callbacks that
-// the game overrides, called at their moments (../shared/STANDINS.md).
+// the game overrides, called at their moments.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -63,6 +63,7 @@ namespace Mirror
             if (!NetworkClient.active) return;
             OnStopClient();
             NetworkClient.active = NetworkClient.isConnected = false;
+            OnClientDisconnect();
         }
 
         public void StopServer()
@@ -128,6 +129,7 @@ namespace Mirror
         public override void OnStopServer()
         {
             roomSlots.Clear();
+            allPlayersReady = false;
             OnRoomStopServer();
         }
         public override void OnStartHost() => OnRoomStartHost();

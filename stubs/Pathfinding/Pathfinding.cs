@@ -1,5 +1,5 @@
-// Stand-in for the A* Pathfinding Project: no graph and no obstacles, the agent goes straight to its destination
-// (../shared/STANDINS.md). On an object with a simulated Rigidbody2D it moves through the body's velocity, as an
+// Stand-in for the A* Pathfinding Project: no graph and no obstacles, the agent goes straight to its destination.
+// On an object with a simulated Rigidbody2D it moves through the body's velocity, as an
 // agent driving a body does, so an impulse on the body lasts while the agent is stopped.
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop: frames and time, messages, coroutines, destruction, scenes, Debug.
-// Engine.Frame, Engine.Run, Engine.Reset and Engine.Prefab are the host's part (../shared/STANDINS.md).
+// Engine.Frame, Engine.Run, Engine.Reset and Engine.Prefab are the host's part.
 using System;
 using System.Collections;
 using System.Collections.Generic;

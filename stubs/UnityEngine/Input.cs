@@ -1,5 +1,5 @@
 // Stand-in for Unity's input, camera and mouse messages (a device): Input.Press, Input.Release and Input.SetAxis
-// are the host's part (../shared/STANDINS.md).
+// are the host's part.
 using System.Collections.Generic;
 using System.Linq;
 

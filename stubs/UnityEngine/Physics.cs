@@ -1,5 +1,5 @@
 // Stand-in for Unity's 2D physics: circle colliders, bodies moved by their velocity, overlap queries and trigger
-// messages, with no collision response (../shared/STANDINS.md).
+// messages, with no collision response.
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's drawing, animation and sound (a renderer), Unity UI and TextMeshPro: the components hold
-// their values and nothing is drawn or played. Animator.WasTriggered is the host's part (../shared/STANDINS.md).
+// their values and nothing is drawn or played. Animator.WasTriggered is the host's part.
 using System.Collections.Generic;
 
 namespace UnityEngine
