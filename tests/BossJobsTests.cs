@@ -75,12 +75,14 @@ public class BossJobsTests
     public void CastingBossThrustsNearPlayersAndCastsAtFarOnes()
     {
         HealthSystem1 health = Play.Start().GetComponent<HealthSystem1>();
-        CastingBoss near = EnemyJobsTests.Spawn<CastingBoss>(-1);
+        CastingBoss near = EnemyJobsTests.Spawn<CastingBoss>(-1, go => go.GetComponent<AIPath>().maxSpeed = 0.2f);
         Engine.Run(2.5f);
         Assert.True(near.GetComponent<Animator>().WasTriggered("isThrusting"));
         Assert.Equal(1000, health.healthAmount);
+        float before = near.transform.position.x;
         Engine.Run(0.1f);
         Assert.Equal(970, health.healthAmount);
+        Assert.Equal(before + 0.4f, near.transform.position.x, 3);
 
         Play.Start();
         BossHealthUI bar = BossBar();
@@ -92,7 +94,10 @@ public class BossJobsTests
         Assert.True(far.GetComponent<Animator>().WasTriggered("isCasting"));
         Assert.Equal(point.transform.position, Assert.Single(Copies("Sort")).transform.position);
         Assert.Empty(Copies("Sbire"));
-        Engine.Run(1f);
+        Vector3 casting = far.transform.position;
+        Engine.Run(0.9f);
+        Assert.Equal(casting, far.transform.position);
+        Engine.Run(0.1f);
         Assert.Equal(point.transform.position, Assert.Single(Copies("Sbire")).transform.position);
         Assert.Single(Copies("Sort"));
         Engine.Run(1f);

@@ -1,6 +1,7 @@
 // Stand-in for the A* Pathfinding Project: no graph and no obstacles, the agent goes straight to its destination.
 // On an object with a simulated Rigidbody2D it moves through the body's velocity, as an
-// agent driving a body does, so an impulse on the body lasts while the agent is stopped.
+// agent driving a body does. Stopped (canMove false), it takes back the velocity it gave the body, unless something
+// else has set the body's velocity since (an impulse), which lasts.
 using UnityEngine;
 
 namespace Pathfinding
@@ -14,14 +15,22 @@ namespace Pathfinding
         /// <summary>This frame's movement, per second.</summary>
         public Vector3 velocity { get; private set; }
 
+        Vector2 given;
+
         void Update()
         {
             velocity = Vector3.zero;
-            if (!canMove || float.IsInfinity(destination.x)) return;
+            if (!canMove)
+            {
+                if (TryGetComponent(out Rigidbody2D stopped) && stopped.velocity == given) stopped.velocity = Vector2.zero;
+                given = Vector2.zero;
+                return;
+            }
+            if (float.IsInfinity(destination.x)) return;
             Vector3 toGo = destination - transform.position;
             float step = Mathf.Clamp(toGo.magnitude, 0f, maxSpeed * Time.deltaTime);
             velocity = toGo.normalized * (step / Time.deltaTime);
-            if (TryGetComponent(out Rigidbody2D body) && body.simulated) body.velocity = velocity;
+            if (TryGetComponent(out Rigidbody2D body) && body.simulated) body.velocity = given = velocity;
             else transform.position += toGo.normalized * step;
         }
     }
