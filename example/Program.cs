@@ -66,6 +66,7 @@ public static class Scenes
     {
         if (scene.name == Lobby) LayLobby();
         else if (scene.name == Gameplay) LayGameplay();
+        else if (scene.name == GameOver) new GameObject("Nettoyage").AddComponent<CleanupOnMenuMort>();
     }
 
     static GameObject Child(GameObject parent, string name)

@@ -159,9 +159,9 @@ public class LobbyJobsTests
     }
 
     [Theory]
-    [InlineData(typeof(LobbyCleaner))]
-    [InlineData(typeof(CleanupOnMenuMort))]
-    public void CleanersDestroyTheNetworkObjectsAndTheManager(System.Type cleaner)
+    [InlineData(typeof(LobbyCleaner), "Nettoyage")]
+    [InlineData(typeof(CleanupOnMenuMort), Scenes.GameOver)]
+    public void CleanersDestroyTheNetworkObjectsAndTheManager(System.Type cleaner, string where)
     {
         StartWithTwoPlayers();
         NetworkRoomPlayer host = Slot(0);
@@ -169,7 +169,7 @@ public class LobbyJobsTests
         {
             if (scene.name == "Nettoyage") new GameObject("Cleaner").AddComponent(cleaner);
         };
-        SceneManager.LoadScene("Nettoyage");
+        SceneManager.LoadScene(where);
         Engine.Frame();
 
         Assert.True(room == null);

@@ -158,9 +158,9 @@ public class PlayerJobsTests
         Assert.Equal(0, health.healthAmount);
         Assert.Equal(Scenes.GameOver, SceneManager.GetActiveScene().name);
         Assert.NotEmpty(Object.FindObjectsOfType<NetworkIdentity>());
-        Engine.Run(0.5f);
+        Engine.Frame();
         Assert.Empty(Object.FindObjectsOfType<NetworkIdentity>());
-        Assert.True(NetworkRoom.singleton != null);
+        Assert.Null(Object.FindObjectOfType<NetworkRoom>());
     }
 
     [Fact]
