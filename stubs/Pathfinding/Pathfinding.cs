@@ -1,7 +1,7 @@
 // Stand-in for the A* Pathfinding Project: no graph and no obstacles, the agent goes straight to its destination.
-// On an object with a simulated Rigidbody2D it moves through the body's velocity, as an
-// agent driving a body does. Stopped (canMove false), it takes back the velocity it gave the body, unless something
-// else has set the body's velocity since (an impulse), which lasts.
+// On an object with a simulated Rigidbody2D it moves through the body's velocity, as an agent driving a body does.
+// Stopped (canMove false), it takes back the velocity it gave the body, unless something else has set the body's
+// velocity since (an impulse), which lasts.
 using UnityEngine;
 
 namespace Pathfinding
