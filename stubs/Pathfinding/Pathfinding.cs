@@ -20,9 +20,10 @@ namespace Pathfinding
         void Update()
         {
             velocity = Vector3.zero;
+            Rigidbody2D body = GetComponent<Rigidbody2D>();
             if (!canMove)
             {
-                if (TryGetComponent(out Rigidbody2D stopped) && stopped.velocity == given) stopped.velocity = Vector2.zero;
+                if (body != null && body.velocity == given) body.velocity = Vector2.zero;
                 given = Vector2.zero;
                 return;
             }
@@ -30,7 +31,7 @@ namespace Pathfinding
             Vector3 toGo = destination - transform.position;
             float step = Mathf.Clamp(toGo.magnitude, 0f, maxSpeed * Time.deltaTime);
             velocity = toGo.normalized * (step / Time.deltaTime);
-            if (TryGetComponent(out Rigidbody2D body) && body.simulated) body.velocity = given = velocity;
+            if (body != null && body.simulated) body.velocity = given = velocity;
             else transform.position += toGo.normalized * step;
         }
     }
