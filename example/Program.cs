@@ -100,10 +100,23 @@ public static class Scenes
         manager.SetActive(true);
     }
 
+    /// <summary>A prefab that the server spawns.</summary>
+    public static GameObject NetworkPrefab(string name)
+    {
+        GameObject prefab = Engine.Prefab(name);
+        prefab.AddComponent<NetworkIdentity>();
+        return prefab;
+    }
+
+    /// <summary>The main camera, 10 units in front of the scene's plane.</summary>
+    public static void MainCamera()
+    {
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().transform.position = new Vector3(0, 0, -10);
+    }
+
     static NetworkRoomPlayerPerso RoomPlayerPrefab()
     {
-        GameObject prefab = Engine.Prefab("RoomPlayer");
-        prefab.AddComponent<NetworkIdentity>();
+        GameObject prefab = NetworkPrefab("RoomPlayer");
         GameObject canvas = Child(prefab, "Canvas");
         NetworkRoomPlayerPerso player = prefab.AddComponent<NetworkRoomPlayerPerso>()
             .Set("boutonpret", Child(canvas, "BoutonPret")).Set("boutonpaspret", Child(canvas, "BoutonPasPret"));
@@ -113,9 +126,8 @@ public static class Scenes
 
     static GameObject PlayerPrefab()
     {
-        GameObject prefab = Engine.Prefab("Player");
+        GameObject prefab = NetworkPrefab("Player");
         prefab.tag = "Player";
-        prefab.AddComponent<NetworkIdentity>();
         prefab.AddComponent<CircleCollider2D>();
         GameObject attackPoint = Child(prefab, "AttackPoint");
         attackPoint.transform.localPosition = new Vector3(0.5f, 0, 0);
@@ -146,7 +158,7 @@ public static class Scenes
 
     static void LayGameplay()
     {
-        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().transform.position = new Vector3(0, 0, -10);
+        MainCamera();
 
         var enemy = new GameObject("Gobelin") { layer = EnemyLayer };
         enemy.SetActive(false);

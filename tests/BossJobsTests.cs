@@ -7,18 +7,11 @@ using Xunit;
 
 public class BossJobsTests
 {
-    static GameObject Prefab(string name)
-    {
-        GameObject prefab = Engine.Prefab(name);
-        prefab.AddComponent<NetworkIdentity>();
-        return prefab;
-    }
-
     static GameObject[] Copies(string name) => Object.FindObjectsOfType<GameObject>().Where(g => g.name == name + "(Clone)").ToArray();
 
     static GameObject FirePrefab()
     {
-        GameObject fire = Prefab("Feu");
+        GameObject fire = Scenes.NetworkPrefab("Feu");
         fire.AddComponent<FireBreath>();
         fire.AddComponent<Rigidbody2D>();
         fire.AddComponent<CircleCollider2D>().isTrigger = true;
@@ -48,7 +41,7 @@ public class BossJobsTests
                 return mouth.transform;
             }).ToArray();
             go.GetComponent<AIPath>().canMove = false;
-            go.GetComponent<BossEnemy>().Set("minionPrefabs", new[] { Prefab("Sbire") }).Set("fireBreathPrefab", FirePrefab()).Set("fireMouthPoints", mouths);
+            go.GetComponent<BossEnemy>().Set("minionPrefabs", new[] { Scenes.NetworkPrefab("Sbire") }).Set("fireBreathPrefab", FirePrefab()).Set("fireMouthPoints", mouths);
         });
         AIPath path = boss.GetComponent<AIPath>();
 
@@ -89,7 +82,7 @@ public class BossJobsTests
         var point = new GameObject("Point");
         point.transform.position = new Vector3(-10, 5, 0);
         CastingBoss far = EnemyJobsTests.Spawn<CastingBoss>(-10, go => go.GetComponent<CastingBoss>()
-            .Set("spawnPoints", new[] { point.transform }).Set("minionPrefabs", new[] { Prefab("Sbire") }).Set("spellProjectilePrefab", Prefab("Sort")));
+            .Set("spawnPoints", new[] { point.transform }).Set("minionPrefabs", new[] { Scenes.NetworkPrefab("Sbire") }).Set("spellProjectilePrefab", Scenes.NetworkPrefab("Sort")));
         Engine.Run(6f);
         Assert.True(far.GetComponent<Animator>().WasTriggered("isCasting"));
         Assert.Equal(point.transform.position, Assert.Single(Copies("Sort")).transform.position);

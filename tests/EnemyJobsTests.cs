@@ -102,8 +102,7 @@ public class EnemyJobsTests
     public void SpawnerKeepsUpToMaxEnemiesNearAPlayer()
     {
         Play.Lobby().StartHost();
-        GameObject prefab = Engine.Prefab("Gobelin");
-        prefab.AddComponent<NetworkIdentity>();
+        GameObject prefab = Scenes.NetworkPrefab("Gobelin");
         EnemySpawner Spawner(float x, bool once, bool player)
         {
             GameObject go = At("Spawner", x);
@@ -131,8 +130,7 @@ public class EnemyJobsTests
     [Fact]
     public void HealthBarFollowsItsTargetAndTheAnimatorFollowsThePath()
     {
-        At("Camera", 0).AddComponent<Camera>().tag = "MainCamera";
-        Camera.main.transform.position = new Vector3(0, 0, -10);
+        Scenes.MainCamera();
         HealthBarFollow follow = At("Bar", 0).AddComponent<HealthBarFollow>();
         follow.target = At("Target", 3, 1).transform;
         EnemyAnimatorController animated = At("Walker", 0).AddComponent<EnemyAnimatorController>();

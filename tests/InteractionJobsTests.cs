@@ -23,7 +23,7 @@ public class InteractionJobsTests
     [Fact]
     public void CardDragsOntoAnAreaAndBackToItsStart()
     {
-        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>().transform.position = new Vector3(0, 0, -10);
+        Scenes.MainCamera();
         GameObject card = Circle("Card", 0, 0, 0.5f);
         card.AddComponent<Asset>();
         Circle("Area", 4, 0, 1f).AddComponent<fordrop>();
