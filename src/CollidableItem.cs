@@ -33,8 +33,7 @@ public class CollidableItem : MonoBehaviour
         }
         // Trouver le joueur au démarrage
         GameObject player = GameObject.FindGameObjectWithTag("Player");
-        // With no Player-tagged object at startup, the inventory step is skipped for this item's
-        // whole lifetime.
+        // InteractionItem then takes the inventory of the object that touches the item.
         if (player != null)
         {
             playerInventory = player.GetComponent<PlayerInventory>();
@@ -97,6 +96,7 @@ public class CollidableItem : MonoBehaviour
 
         // Code dans lequel objet est détruit pour le quete coin 
 
+        playerInventory = collidedObject.GetComponent<PlayerInventory>();
         if (playerInventory != null)
         {
             // Ajouter l'objet à l'inventaire

@@ -140,7 +140,7 @@ public class HealthSystem1 : NetworkBehaviour
     {
         if (isLocalPlayer)
         {
-            TakeDamageServer(damage, damageSourcePosition);
+            CmdReceiveDamage(damage, damageSourcePosition);
         }
         else
         {
@@ -148,10 +148,10 @@ public class HealthSystem1 : NetworkBehaviour
         }
     }
 
-    [Command(requiresAuthority = false)]
+    [Command]
     public void CmdReceiveDamage(float damage, Vector2 damageSourcePosition)
     {
-        healthAmount = Mathf.Clamp(healthAmount - damage, 0, maxHealth);
+        healthAmount = Mathf.Clamp(healthAmount - Mathf.Max(damage, 0), 0, maxHealth);
         Debug.Log($"[Server] {name} took {damage} damage via CmdReceiveDamage. Current health: {healthAmount}");
 
         RpcPlayDamageFlash();

@@ -31,7 +31,10 @@ public class LobbyCleaner : MonoBehaviour
         }
 
         // Supprime les objets DontDestroyOnLoad s'ils persistent
-        foreach (var go in SceneManager.GetSceneByName("DontDestroyOnLoad").GetRootGameObjects())
+        // La scène DontDestroyOnLoad ne se trouve pas par son nom : on la prend d'un objet qu'on y place
+        GameObject marqueur = new GameObject("Marqueur");
+        DontDestroyOnLoad(marqueur);
+        foreach (var go in marqueur.scene.GetRootGameObjects())
         {
             Destroy(go);
         }

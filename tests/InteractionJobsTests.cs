@@ -52,13 +52,14 @@ public class InteractionJobsTests
     [Fact]
     public void CoinIsPickedUpWithEOnlyWhenThePlayerIsNear()
     {
-        GameObject player = Circle("Player", 0, 0, 0.5f, "Player");
-        PlayerInventory inventory = player.AddComponent<PlayerInventory>();
-        PlayerQuest quest = player.AddComponent<PlayerQuest>();
         GameObject coin = Circle("Coin", 3, 0, 0.5f);
         GameObject prompt = Prompt(coin);
         coin.AddComponent<CollidableItem>().Set("nomobjet", "coin").pressE = prompt;
         coin.AddComponent<Pick_gold>();
+        Engine.Frame();
+        GameObject player = Circle("Player", 0, 0, 0.5f, "Player");
+        PlayerInventory inventory = player.AddComponent<PlayerInventory>();
+        PlayerQuest quest = player.AddComponent<PlayerQuest>();
 
         Input.Press(KeyCode.E);
         Engine.Frame();

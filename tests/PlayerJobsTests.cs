@@ -144,6 +144,8 @@ public class PlayerJobsTests
 
         health.CmdReceiveDamage(100, Vector2.zero);
         Assert.Equal(750, health.healthAmount);
+        health.CmdReceiveDamage(-100, Vector2.zero);
+        Assert.Equal(750, health.healthAmount);
         HealthSystem1 other = Remote().GetComponent<HealthSystem1>();
         other.TakeDamage(100, Vector2.zero);
         Assert.Equal(1000, other.healthAmount);
