@@ -110,6 +110,8 @@ public class BaseEnemy : NetworkBehaviour
     [Server]
     public virtual void TakeDamage(int damage, GameObject killerPlayer)
     {
+        // A dead enemy waiting for its destruction takes no more hits, so it dies once.
+        if (currentHealth <= 0f) return;
         // The damage is scaled by dommagereduit: 20 damage at 0.5 removes 10 health. Health can
         // drop below zero.
         currentHealth -= (damage * dommagereduit);

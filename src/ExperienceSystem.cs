@@ -22,7 +22,7 @@ public class ExperienceSystem : NetworkBehaviour
 
     private void Update()
     {
-        if (isLocalPlayer && Input.GetKey(KeyCode.N))
+        if (isLocalPlayer && Input.GetKeyDown(KeyCode.N))
         {
             CmdLevelUpDebug();
         }

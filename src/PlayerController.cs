@@ -97,12 +97,12 @@ public class PlayerController : NetworkBehaviour
             Debug.Log("1");
             transform.position = teleportTargetPosition;
         }
-        if (Input.GetKey(KeyCode.H))
+        if (Input.GetKeyDown(KeyCode.H))
         {
             Debug.Log("2");
             attackDamage = attackDamage + 100;
         }
-        if (Input.GetKey(KeyCode.B))
+        if (Input.GetKeyDown(KeyCode.B))
         {
             Debug.Log("3");
             speed = speed + 1;
