@@ -33,7 +33,7 @@ public class CollidableItem : MonoBehaviour
         }
         // Trouver le joueur au démarrage
         GameObject player = GameObject.FindGameObjectWithTag("Player");
-        // InteractionItem then takes the inventory of the object that touches the item.
+        // InteractionItem replaces it with the inventory of the object that touches the item.
         if (player != null)
         {
             playerInventory = player.GetComponent<PlayerInventory>();
