@@ -21,7 +21,7 @@ public class NetworkRoom : NetworkRoomManager
     /// </summary>
     public List<NetworkRoomPlayer> RoomPlayers
     {
-        get { return roomSlots.Cast<NetworkRoomPlayer>().ToList(); }
+        get { return roomSlots.ToList(); }
     }
 
     public override void OnRoomStartServer() { base.OnRoomStartServer(); }
@@ -36,8 +36,8 @@ public class NetworkRoom : NetworkRoomManager
         Debug.Log("OnRoomServerDisconnect appelé sur le serveur.");
     }
     public override void OnRoomServerSceneChanged(string sceneName) { base.OnRoomServerSceneChanged(sceneName); }
-    public override GameObject OnRoomServerCreateRoomPlayer(NetworkConnectionToClient conn) { base.OnRoomServerCreateRoomPlayer(conn); return base.OnRoomServerCreateRoomPlayer(conn); }
-    public override GameObject OnRoomServerCreateGamePlayer(NetworkConnectionToClient conn, GameObject roomPlayer) { base.OnRoomServerCreateGamePlayer(conn, roomPlayer); return base.OnRoomServerCreateGamePlayer(conn, roomPlayer); }
+    public override GameObject OnRoomServerCreateRoomPlayer(NetworkConnectionToClient conn) { return base.OnRoomServerCreateRoomPlayer(conn); }
+    public override GameObject OnRoomServerCreateGamePlayer(NetworkConnectionToClient conn, GameObject roomPlayer) { return base.OnRoomServerCreateGamePlayer(conn, roomPlayer); }
     public override void OnRoomServerAddPlayer(NetworkConnectionToClient conn) {
         base.OnRoomServerAddPlayer(conn);
         Debug.Log("OnRoomServerAddPlayer appelé sur le serveur.");
@@ -52,7 +52,7 @@ public class NetworkRoom : NetworkRoomManager
     public override void OnServerAddPlayer(NetworkConnectionToClient conn) { base.OnServerAddPlayer(conn);
         Debug.Log("OnServerAddPlayer appelé sur le serveur.");
     }
-    public override bool OnRoomServerSceneLoadedForPlayer(NetworkConnectionToClient conn, GameObject roomPlayer, GameObject gamePlayer) { base.OnRoomServerSceneLoadedForPlayer(conn, roomPlayer, gamePlayer); return base.OnRoomServerSceneLoadedForPlayer(conn, roomPlayer, gamePlayer); }
+    public override bool OnRoomServerSceneLoadedForPlayer(NetworkConnectionToClient conn, GameObject roomPlayer, GameObject gamePlayer) { return base.OnRoomServerSceneLoadedForPlayer(conn, roomPlayer, gamePlayer); }
 
     /// <summary>
     /// Logs each slot's ready state after the base class has updated it.
