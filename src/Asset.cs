@@ -27,9 +27,9 @@ public class Asset : MonoBehaviour
         col.enabled = false;
         Collider2D coll = Physics2D.OverlapPoint(transform.position);
         col.enabled = true;
-        if(coll != null && coll.TryGetComponent<Area>(out Area cs))
+        if(coll != null && coll.TryGetComponent<Area>(out Area area))
         {
-            cs.OnCardDrop(this);
+            area.OnCardDrop(this);
         }
         else
         {
@@ -41,8 +41,8 @@ public class Asset : MonoBehaviour
     {
         // Depth is forced to zero so the card stays on the 2D plane rather than at the camera's
         // depth.
-        Vector3 mm = Camera.main.ScreenToWorldPoint(Input.mousePosition); mm.z = 0;
-        return mm;
+        Vector3 mousePosition = Camera.main.ScreenToWorldPoint(Input.mousePosition); mousePosition.z = 0;
+        return mousePosition;
     }
 
 }

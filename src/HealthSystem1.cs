@@ -22,7 +22,6 @@ public class HealthSystem1 : NetworkBehaviour
 
     [SerializeField] private Image healthBar;
     [SerializeField] private TMP_Text vie;
-    private const bool V = true;
     [SerializeField] private GameObject canv;
 
     private Color originalColor;
